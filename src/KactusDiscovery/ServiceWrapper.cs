@@ -1,0 +1,23 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the WCF channel to the application server: a net.tcp channel for the address
+    /// net.tcp://{valueA}/{valueB}, where valueA is the server with its port and valueB the
+    /// service's name.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            Channel = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// The proxy that every call goes through; it is also an IClientChannel.
+        /// </summary>
+        public T Channel { get; private set; }
+    }
+}
