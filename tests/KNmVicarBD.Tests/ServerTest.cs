@@ -1,0 +1,63 @@
+using System;
+using System.ServiceModel;
+using System.Text;
+using BridgeServer;
+using Xunit;
+
+namespace KNmVicarBD.Tests
+{
+    /// <summary>
+    /// Hosts the stand-in server on the test class's own port and connects a KNmVicar to it; each test logs in itself.
+    /// </summary>
+    public abstract class ServerTest : IDisposable
+    {
+        private readonly string address;
+        private ServiceHost host;
+        protected readonly KNmVicar Vicar = new KNmVicar();
+
+        protected ServerTest(int port)
+        {
+            address = "localhost:" + port;
+            host = BridgeService.Start("net.tcp://" + address + "/KNmVicarWCF");
+            Vicar.Set_Appserver(address, "KNmVicarWCF");
+        }
+
+        /// <summary>Drops the connections as a server restart does: aborts the host and opens a new one on the same address.</summary>
+        protected void RestartServer()
+        {
+            host.Abort();
+            host = BridgeService.Start("net.tcp://" + address + "/KNmVicarWCF");
+        }
+
+        protected int Login(string password, out object dataOut, out string error)
+        {
+            return Vicar.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
+        }
+
+        protected void Login()
+        {
+            object dataOut;
+            string error;
+            Assert.Equal(0, Login("clave", out dataOut, out error));
+        }
+
+        protected static string Text(object packet)
+        {
+            return Encoding.UTF8.GetString((byte[])packet);
+        }
+
+        protected object[] Sql(params object[] sqlAndValues)
+        {
+            object dataOut;
+            string error;
+            Assert.Equal(0, Vicar.EjecutarSQL(sqlAndValues, out dataOut, out error));
+            return (object[])dataOut;
+        }
+
+        public void Dispose()
+        {
+            Vicar.Dispose();
+            host.Abort();
+        }
+    }
+}
