@@ -157,9 +157,8 @@ namespace BridgeServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             CheckLogin();
-            int affected;
             string sql = string.IsNullOrEmpty(CommandText) ? "SELECT * FROM " + Quote(ProviderName) : CommandText;
-            IEnumerable<object[]> rows = Query(sql, Params, out affected) ?? new List<object[]>();
+            IEnumerable<object[]> rows = Query(sql, Params);
             List<object[]> sent = (Count < 0 ? rows : rows.Take(Count)).ToList();
             RecsOut = sent.Count;
             return Packet(sent);
