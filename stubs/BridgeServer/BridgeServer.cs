@@ -103,10 +103,15 @@ namespace BridgeServer
                 .Select(line => line.Split('\t')).ToArray();
         }
 
+        private static object[] ColumnNames(string table)
+        {
+            return Query("PRAGMA table_info(" + Quote(table) + ")").Select(column => column[1]).ToArray();
+        }
+
         /// <summary>The rows of table whose first column equals key, as a packet.</summary>
         private static byte[] RowsWithKey(string table, object key)
         {
-            object first = Query("PRAGMA table_info(" + Quote(table) + ")").Select(column => column[1]).FirstOrDefault();
+            object first = ColumnNames(table).FirstOrDefault();
             return Packet(Query("SELECT * FROM " + Quote(table) + " WHERE " + Quote((string)first) + " = @p1", key));
         }
 
@@ -186,7 +191,7 @@ namespace BridgeServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             CheckLogin();
-            return Packet(new[] { Query("PRAGMA table_info(" + Quote(ProviderName) + ")").Select(column => column[1]).ToArray() });
+            return Packet(new[] { ColumnNames(ProviderName) });
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
