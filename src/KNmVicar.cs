@@ -83,14 +83,10 @@ namespace KNmVicarBD
             }
             catch (System.TimeoutException ex)
             {
-                // Here a timeout is handled like a dropped connection: reconnect, log in again and
-                // retry once.
+                // Here a timeout is handled like a dropped connection: reconnect and log in again.
+                // The delta is not sent again, as the server may already have applied it.
                 InicializaServer();
-                object _obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_obj == null)
-                    return System.DBNull.Value;
-                else
-                    return _obj;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -280,11 +276,12 @@ namespace KNmVicarBD
             }
         }
         /// <summary>
-        /// Replaces the channel. The old channel is not closed here, and the values are stored for
-        /// later reconnects.
+        /// Replaces the channel. The old channel is released first, as Dispose does, and the values
+        /// are stored for later reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            Dispose();
             g_valueA = valueA;
             g_valueB = valueB;
             // The Channel property supplies the proxy that every call goes through, and that
@@ -315,18 +312,17 @@ namespace KNmVicarBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // A transport failure returns 0 with the message in p_txtError instead of
-                // throwing. Because only 1 counts as failure in InicializaServer, a login that
-                // fails this way during a reconnect does not throw there.
+                // A transport failure returns 1, the failure code, with the message in p_txtError
+                // instead of throwing, so InicializaServer throws it during a reconnect.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex)
             {
@@ -530,14 +526,10 @@ namespace KNmVicarBD
             }
             catch (System.TimeoutException ex)
             {
-                // Timeouts reconnect and retry here too, so the statement may reach the server
-                // twice if the first attempt ran before the timeout.
+                // Timeouts reconnect and log in again here too, but the statement is not sent
+                // again, as it may already have run on the server.
                 InicializaServer();
-                object[] inp = (object[])pDataIN;
-                object[] outp;
-                int _fnrpta = com.EjecutarSQL(inp, out outp, out pStError);
-                pDataOUT = outp;
-                return _fnrpta;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

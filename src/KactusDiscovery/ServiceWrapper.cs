@@ -13,6 +13,8 @@ namespace KactusDiscovery
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
             Channel = factory.CreateChannel();
+            // The factory is released with its channel, whether the channel is closed or aborted.
+            ((ICommunicationObject)Channel).Closed += (sender, e) => factory.Abort();
         }
 
         /// <summary>

@@ -56,6 +56,9 @@ namespace KNmVicarBD.Tests
             Assert.Equal(1, errorCount);
             Assert.Equal(DBNull.Value, Vicar.AS_ApplyUpdates("pedidos", Encoding.UTF8.GetBytes("2\tsal"), 0, out errorCount, ref owner));
             Assert.Equal(0, errorCount);
+            SlowInsertsTimeOut("pedidos_tarde");
+            Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(() => Vicar.AS_ApplyUpdates("pedidos_tarde", Encoding.UTF8.GetBytes("3\tpan"), 0, out errorCount, ref owner)).Message);
+            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM pedidos_tarde"));
         }
 
         [Fact]
@@ -150,6 +153,11 @@ namespace KNmVicarBD.Tests
             Sql("CREATE TABLE sentencias (a, b)");
             Assert.Equal(new object[] { 1 }, Sql("INSERT INTO sentencias VALUES (@p1, @p2)", "x", 5));
             Assert.Equal(new object[] { "x\t5" }, Sql("SELECT a, b FROM sentencias"));
+            SlowInsertsTimeOut("sentencias_tarde");
+            object dataOut;
+            string error;
+            Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(() => Vicar.EjecutarSQL(new object[] { "INSERT INTO sentencias_tarde VALUES (1, 'x')" }, out dataOut, out error)).Message);
+            Assert.Equal(new object[] { "1" }, Sql("SELECT count(*) FROM sentencias_tarde"));
         }
 
         [Fact]
@@ -158,6 +166,13 @@ namespace KNmVicarBD.Tests
             Login();
             Sql("CREATE TABLE reconexion (n); INSERT INTO reconexion VALUES (16)");
             RestartServer();
+            int recsOut;
+            object param = System.DBNull.Value, owner = null;
+            Assert.Equal("16", Text(Vicar.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref param, ref owner)));
+            RestartServer();
+            object dataOut;
+            string error;
+            Assert.Contains("tiempo de inactividad", Assert.Throws<COMException>(() => Vicar.EjecutarSQL(new object[] { "INSERT INTO reconexion VALUES (17)" }, out dataOut, out error)).Message);
             Assert.Equal(new object[] { "16" }, Sql("SELECT n FROM reconexion"));
         }
 

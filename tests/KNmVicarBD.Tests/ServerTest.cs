@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using BridgeServer;
@@ -27,6 +29,19 @@ namespace KNmVicarBD.Tests
         {
             host.Abort();
             host = BridgeService.Start("net.tcp://" + address + "/KNmVicarWCF");
+        }
+
+        /// <summary>
+        /// Creates table with a trigger that makes each insert take seconds on the server, and gives
+        /// this client's calls a timeout well short of that, so the reply comes too late.
+        /// </summary>
+        protected void SlowInsertsTimeOut(string table)
+        {
+            Sql("CREATE TABLE " + table + "_diez (d); INSERT INTO " + table + "_diez VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9);"
+                + "CREATE TABLE " + table + " (n, item); CREATE TRIGGER " + table + "_lenta AFTER INSERT ON " + table + " BEGIN SELECT count(*) FROM "
+                + string.Join(", ", "abcdefgh".Select(alias => table + "_diez " + alias)) + "; END");
+            var channel = (IContextChannel)typeof(KNmVicar).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Vicar);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(200);
         }
 
         protected int Login(string password, out object dataOut, out string error)
