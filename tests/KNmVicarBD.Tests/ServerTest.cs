@@ -6,6 +6,10 @@ using System.Text;
 using BridgeServer;
 using Xunit;
 
+// Mono's configuration reading is not thread-safe, and hosts and channels read it as they are made,
+// so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KNmVicarBD.Tests
 {
     /// <summary>
