@@ -31,7 +31,7 @@ namespace KNmVicarBD
         /// These are the endpoint values from the last Set_Appserver call, kept for rebuilding the
         /// channel.
         /// </summary>
-        private string g_valueA, g_valueB;
+        private string g_serverAddress, g_serviceName;
         /// <summary>
         /// This inactivity text is shown to the user in place of the transport message on timeouts
         /// and some communication failures. The exception type name comes first.
@@ -49,7 +49,7 @@ namespace KNmVicarBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
@@ -279,14 +279,14 @@ namespace KNmVicarBD
         /// Replaces the channel. The old channel is released first, as Dispose does, and the values
         /// are stored for later reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string serverAddress, string serviceName)
         {
             Dispose();
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
             // The Channel property supplies the proxy that every call goes through, and that
             // Dispose casts to IClientChannel.
-            com = new ServiceWrapper<IBridgeService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IBridgeService>(serverAddress, serviceName).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -4,14 +4,13 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the WCF channel to the application server: a net.tcp channel for the address
-    /// net.tcp://{valueA}/{valueB}, where valueA is the server with its port and valueB the
-    /// service's name.
+    /// net.tcp://{serverAddress}/{serviceName}, where serverAddress is the server with its port.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string serverAddress, string serviceName)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress("net.tcp://" + serverAddress + "/" + serviceName));
             Channel = factory.CreateChannel();
             // The factory is released with its channel, whether the channel is closed or aborted.
             ((ICommunicationObject)Channel).Closed += (sender, e) => factory.Abort();
