@@ -452,8 +452,7 @@ namespace KNmVicarBD
                 // This cast sits inside the try, so a wrong input type becomes a COMException
                 // naming InvalidCastException.
                 object[] inp = (object[])pDataIN;
-                int _fnrpta = com.GenerarRMT(inp);
-                return _fnrpta;
+                return com.GenerarRMT(inp);
             }
             catch (System.ServiceModel.FaultException ex)
             {
