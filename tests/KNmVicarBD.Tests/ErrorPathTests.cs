@@ -3,7 +3,7 @@ using Xunit;
 
 namespace KNmVicarBD.Tests
 {
-    /// <summary>The error paths that the jobs rest on.</summary>
+    /// <summary>The error paths of KNmVicar's calls: refused logins, database errors, dropped connections.</summary>
     public class ErrorPathTests : ServerTest
     {
         public ErrorPathTests() : base(8802)

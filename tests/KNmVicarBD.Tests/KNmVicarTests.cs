@@ -5,10 +5,10 @@ using Xunit;
 
 namespace KNmVicarBD.Tests
 {
-    /// <summary>One test for each job of the library, through KNmVicar against the stand-in server.</summary>
-    public class JobTests : ServerTest
+    /// <summary>One test for each thing the library does, through KNmVicar against the stand-in server.</summary>
+    public class KNmVicarTests : ServerTest
     {
-        public JobTests() : base(8801)
+        public KNmVicarTests() : base(8801)
         {
         }
 
